@@ -149,37 +149,37 @@ namespace ZendeTra.UI
             {
                 switch (this.mDirection)
                 {
-                    case VelocityDirection.CW0:
+                    case VelocityDirection.N:
                         return this.mArrow0;
-                    case VelocityDirection.CW22_5:
+                    case VelocityDirection.NNE:
                         return this.mArrow22_5;
-                    case VelocityDirection.CW45:
+                    case VelocityDirection.NE:
                         return this.mArrow45;
-                    case VelocityDirection.CW67_5:
+                    case VelocityDirection.ENE:
                         return this.mArrow67_5;
-                    case VelocityDirection.CW90:
+                    case VelocityDirection.E:
                         return this.mArrow90;
-                    case VelocityDirection.CW112_5:
+                    case VelocityDirection.ESE:
                         return this.mArrow112_5;
-                    case VelocityDirection.CW135:
+                    case VelocityDirection.SE:
                         return this.mArrow135;
-                    case VelocityDirection.CW157_5:
+                    case VelocityDirection.SSE:
                         return this.mArrow157_5;
-                    case VelocityDirection.CW180:
+                    case VelocityDirection.S:
                         return this.mArrow180;
-                    case VelocityDirection.CW202_5:
+                    case VelocityDirection.SSW:
                         return this.mArrow202_5;
-                    case VelocityDirection.CW225:
+                    case VelocityDirection.SW:
                         return this.mArrow225;
-                    case VelocityDirection.CW247_5:
+                    case VelocityDirection.WSW:
                         return this.mArrow247_5;
-                    case VelocityDirection.CW270:
+                    case VelocityDirection.W:
                         return this.mArrow270;
-                    case VelocityDirection.CW292_5:
+                    case VelocityDirection.WNW:
                         return this.mArrow292_5;
-                    case VelocityDirection.CW315:
+                    case VelocityDirection.NW:
                         return this.mArrow315;
-                    case VelocityDirection.CW337_5:
+                    case VelocityDirection.NNW:
                         return this.mArrow337_5;
                     // Any value outside the sixteen listed headings falls back to the 0-degree
                     // arrow.

@@ -23,7 +23,7 @@ namespace ZendeTra.UI
 
         private static string mAppName = "Griffin Navigator";
         private static string mAppPath =
-            Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetName().CodeBase);
+            Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location);
 
         public static string[] SerialPorts = null;
         public static GpsData Gps = null;

@@ -421,7 +421,7 @@ namespace ZendeTra.UI
                         mnuMain_StartStop.Enabled = false;
 
                         // The label does not decide the direction; the receiver's own state does.
-                        if (Program.Gps.GpsState == DeviceState.Started)
+                        if (Program.Gps.GpsState == DeviceState.Running)
                         {
                             // If started, stop it
                             Program.Gps.StopGps();

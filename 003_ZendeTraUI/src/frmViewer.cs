@@ -198,7 +198,7 @@ namespace ZendeTra.UI
                 if (Program.Map != null)
                 {
                     // Show the position arrow if GPS data is receiving a fix
-                    if (Program.Gps != null && Program.Gps.GpsState == DeviceState.On &&
+                    if (Program.Gps != null && Program.Gps.GpsState == DeviceState.Running &&
                         mArrow != null && mShowPositionArrow)
                     {
                         mPositionArrow = mArrow.DirectionArrow;
@@ -294,13 +294,13 @@ namespace ZendeTra.UI
                     // Positions without a fix are ignored, so the view and arrow keep their last
                     // state until a fix returns.
                     if (Program.Map != null &&
-                        position.FixQuality != FixQuality.FixNotAvailable)
+                        position.FixQuality != FixQuality.Invalid)
                     {
                         // GoToPosition returning false means the position could not be shown on
                         // the current map, so the arrow is hidden rather than drawn at a stale
                         // spot.
-                        if (Program.Map.GoToPosition(position.Longitude.Coordinate,
-                                                     position.Latitude.Coordinate))
+                        if (Program.Map.GoToPosition((double)position.Longitude.Coordinate,
+                                                     (double)position.Latitude.Coordinate))
                         {
                             if (mArrow == null)
                             {
@@ -398,7 +398,7 @@ namespace ZendeTra.UI
                 {
                     // Manual panning is disabled while the GPS is on, since each position update
                     // would move the view back to the current position.
-                    if (Program.Gps == null || Program.Gps.GpsState != DeviceState.On)
+                    if (Program.Gps == null || Program.Gps.GpsState != DeviceState.Running)
                     {
                         if (e.KeyData == Keys.Right)
                         {
@@ -643,7 +643,7 @@ namespace ZendeTra.UI
         private void frmViewer_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
             // Stop the GPS thread before closing the program
-            if (Program.Gps != null && Program.Gps.GpsState == DeviceState.On)
+            if (Program.Gps != null && Program.Gps.GpsState == DeviceState.Running)
             {
                 // The short sleep gives the GPS thread time to stop before the form is disposed
                 // and settings are saved.
