@@ -4,6 +4,7 @@ using System.Runtime.InteropServices;
 using System.Windows.Forms;
 using System.IO;
 using MapMaker.VirtualEarth;
+using ZendeTra.Map.VirtualEarth;
 
 namespace MapMaker
 {
@@ -166,8 +167,9 @@ namespace MapMaker
         /// <param name="type">The type.</param>
         public void GetDirections(string start, string end, string unit, string type)
         {
-            // show directions
-            this.webMapBrowser.Document.InvokeScript("GetRoute", new object[] { start, end, unit, type });
+            // show directions; without a browser engine there is no page to ask
+            if (this.webMapBrowser.Document != null)
+                this.webMapBrowser.Document.InvokeScript("GetRoute", new object[] { start, end, unit, type });
         }
 
         /// <summary>
@@ -266,7 +268,7 @@ namespace MapMaker
                 case "aerial": mode = "a"; break;
             }
 
-            if (!string.IsNullOrEmpty(mode))
+            if (!string.IsNullOrEmpty(mode) && this.webMapBrowser.Document != null)
             {
                 this.webMapBrowser.Document.InvokeScript("SetMapStyle", new object[] { mode });
             }

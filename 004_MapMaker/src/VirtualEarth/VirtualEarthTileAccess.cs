@@ -7,6 +7,7 @@ using System.Threading;
 using System.IO;
 using System.Net;
 using System.Windows.Forms;
+using ZendeTra.Map.VirtualEarth;
 
 namespace MapMaker.VirtualEarth
 {

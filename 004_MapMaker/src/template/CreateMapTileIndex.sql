@@ -1,0 +1,1 @@
+CREATE INDEX MapTileIndex ON MapTile (MapTileDetailLevel, MapTileX, MapTileY)
