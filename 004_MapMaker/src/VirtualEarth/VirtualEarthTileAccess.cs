@@ -355,7 +355,14 @@ namespace MapMaker.VirtualEarth
                     }
                     else
                     {
-                        tileToDown = (Tile)this.tileQueue.Dequeue();
+                        // Both workers take from the queue, so one may find it emptied by the
+                        // other.
+                        lock (this.tileQueue.SyncRoot)
+                        {
+                            tileToDown = this.tileQueue.Count > 0 ? (Tile)this.tileQueue.Dequeue() : null;
+                        }
+                        if (tileToDown == null)
+                            continue;
                         quadKey = VirtualEarthTileSystem.TileXYToQuadKey(tileToDown.X, tileToDown.Y, tileToDown.LevelOfDetail);
                         directoryString = Path.Combine(Path.Combine(SaveDirectory, tileToDown.LevelOfDetail.ToString()), tileToDown.Y.ToString());
 
@@ -416,13 +423,13 @@ namespace MapMaker.VirtualEarth
                         }
                     }
 
-                    // Fire completion event
-                    if ((endOfQueue) && (tileQueue.Count == 0))
-                    {
-                        this.evGotMap();
-                    }
-
                     Application.DoEvents();
+                }
+
+                // Fire completion event
+                if ((endOfQueue) && (tileQueue.Count == 0))
+                {
+                    this.evGotMap();
                 }
             }
             catch (ThreadAbortException)
@@ -445,7 +452,8 @@ namespace MapMaker.VirtualEarth
             int spread;
             int xMin, xMax, yMin, yMax;
 
-            this.tileQueue = new Queue();
+            // The producer and both workers share the queue.
+            this.tileQueue = Queue.Synchronized(new Queue());
             this.endOfQueue = false;
 
             if (levelOfDetail == 18)
