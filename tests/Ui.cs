@@ -37,7 +37,9 @@ namespace ZendeTra.Tests
                 timer.Tick += tick;
                 timer.Start();
                 ready.Set();
-                Application.Run();
+                // A program's Main run here ends its own loop and this one with it.
+                while (true)
+                    Application.Run();
             });
             thread.SetApartmentState(ApartmentState.STA);
             thread.IsBackground = true;
@@ -87,9 +89,12 @@ namespace ZendeTra.Tests
         /// </summary>
         public static void When<T>(Action<T> act) where T : Form
         {
-            steps.Add(new KeyValuePair<Predicate<Form>, Action<Form>>(
-                delegate(Form form) { return form is T; },
-                delegate(Form form) { act((T)form); }));
+            When(delegate(Form form) { return form is T; }, delegate(Form form) { act((T)form); });
+        }
+
+        public static void When(Predicate<Form> match, Action<Form> act)
+        {
+            steps.Add(new KeyValuePair<Predicate<Form>, Action<Form>>(match, act));
         }
 
         /// <summary>
@@ -97,9 +102,8 @@ namespace ZendeTra.Tests
         /// </summary>
         public static void Answer(string text, int button)
         {
-            steps.Add(new KeyValuePair<Predicate<Form>, Action<Form>>(
-                delegate(Form form) { return text.Equals(MessageText(form)); },
-                delegate(Form form) { ((Button[])Field(form, "buttons"))[button].PerformClick(); }));
+            When(delegate(Form form) { return text.Equals(MessageText(form)); },
+                delegate(Form form) { ((Button[])Field(form, "buttons"))[button].PerformClick(); });
         }
 
         public static string MessageText(Form form)
@@ -107,22 +111,53 @@ namespace ZendeTra.Tests
             return form.GetType().Name == "MessageBoxForm" ? (string)Field(form, "msgbox_text") : null;
         }
 
+        private static FieldInfo field(object target, string name)
+        {
+            for (Type type = target.GetType(); ; type = type.BaseType)
+            {
+                FieldInfo found = type.GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+                if (found != null)
+                    return found;
+            }
+        }
+
         public static object Field(object target, string name)
         {
-            return target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).GetValue(target);
+            return field(target, name).GetValue(target);
         }
 
         public static void SetField(object target, string name, object value)
         {
-            target.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Public | BindingFlags.Instance).SetValue(target, value);
+            field(target, name).SetValue(target, value);
         }
 
         /// <summary>
-        /// Raises a control's Click, as a mouse click does.
+        /// Handles the UI's messages until the condition holds.
         /// </summary>
+        public static void WaitFor(string what, Func<bool> done)
+        {
+            DateTime end = DateTime.Now.AddSeconds(20);
+            while (!done())
+            {
+                if (DateTime.Now > end)
+                    throw new TimeoutException("Waited in vain for " + what);
+                Application.DoEvents();
+                Thread.Sleep(10);
+            }
+            Application.DoEvents();
+        }
+
+        /// <summary>
+        /// Raises a control's event through its On method, as the mouse or keyboard does.
+        /// </summary>
+        public static void Raise(Control control, string method, EventArgs args)
+        {
+            typeof(Control).GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { args });
+        }
+
         public static void Click(Control control)
         {
-            typeof(Control).GetMethod("OnClick", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(control, new object[] { EventArgs.Empty });
+            Raise(control, "OnClick", EventArgs.Empty);
         }
 
         private static void tick(object sender, EventArgs e)
@@ -140,7 +175,14 @@ namespace ZendeTra.Tests
                     host.BeginInvoke((MethodInvoker)delegate
                     {
                         try { act(form); }
-                        catch (Exception error) { stepError = error; }
+                        catch (Exception error)
+                        {
+                            // The test has failed: close its forms so that it ends.
+                            stepError = error;
+                            foreach (Form open in new ArrayList(Application.OpenForms))
+                                if (open != host)
+                                    open.Close();
+                        }
                     });
                     return;
                 }

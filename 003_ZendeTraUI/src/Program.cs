@@ -48,6 +48,7 @@ namespace ZendeTra.UI
                 // Run returns only after the main form closes, so settings are saved once, on
                 // exit, after the GPS has been stopped in the form's Closing handler.
                 AppSettings.Save();
+                AppState.Save();
             }
             catch (Exception ex)
             {

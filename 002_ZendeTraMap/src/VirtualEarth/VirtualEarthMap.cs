@@ -231,7 +231,12 @@ namespace ZendeTra.Map.VirtualEarth
         {
             get
             {
-                return 0;
+                double latitude, longitude;
+
+                // The view's centre is the current pixel at the current detail level.
+                VirtualEarthTileSystem.PixelXYToLatLong(this.mCurrentPixelX, this.mCurrentPixelY, this.mMapInfo.DetailLevels[this.mDetailLevelIndex], out latitude, out longitude);
+
+                return longitude;
             }
         }
 
@@ -239,7 +244,12 @@ namespace ZendeTra.Map.VirtualEarth
         {
             get
             {
-                return 0;
+                double latitude, longitude;
+
+                // The view's centre is the current pixel at the current detail level.
+                VirtualEarthTileSystem.PixelXYToLatLong(this.mCurrentPixelX, this.mCurrentPixelY, this.mMapInfo.DetailLevels[this.mDetailLevelIndex], out latitude, out longitude);
+
+                return latitude;
             }
         }
 
@@ -256,6 +266,8 @@ namespace ZendeTra.Map.VirtualEarth
 
         public void Open(string filePath)
         {
+            // Room for the largest screen the interface allows.
+            this.Open(filePath, new Size(640, 480));
         }
 
         /// <summary>
@@ -287,6 +299,7 @@ namespace ZendeTra.Map.VirtualEarth
 
         public void Close()
         {
+            this.mData.Close();
         }
 
         /// <summary>
@@ -710,7 +723,36 @@ namespace ZendeTra.Map.VirtualEarth
         /// <returns>True on success, False if outside detail level screen bounds.</returns>
         public bool MoveUp(int pixels)
         {
-            return false;
+            try
+            {
+                // Clamps to the top edge when the full move would leave the level but one pixel
+                // would not. The clamp queues no fetch.
+                if (!this.positionOutOfBounds(this.mCurrentPixelX, this.mCurrentPixelY - pixels))
+                {
+                    this.mCurrentPixelY = this.mCurrentPixelY - pixels;
+
+                    setScreenDisplayArea();
+
+                    if (this.checkScreenBufferZone() == false)
+                        startGetTileBuffer(this.mCurrentPixelX, this.mCurrentPixelY, this.mMapInfo.DetailLevels[this.mDetailLevelIndex]);
+
+                    return true;
+                }
+                else if (!positionOutOfBounds(this.mCurrentPixelX, this.mCurrentPixelY - 1))
+                {
+                    this.mCurrentPixelY = this.mDetailLevelPixelBounds.Y;
+
+                    this.setScreenDisplayArea();
+
+                    return true;
+                }
+                else
+                    return false;
+            }
+            catch
+            {
+                throw new Exception("Error updating map view.");
+            }
         }
 
         /// <summary>
@@ -758,7 +800,35 @@ namespace ZendeTra.Map.VirtualEarth
         /// <returns>True on success, False if outside detail level screen bounds.</returns>
         public bool MoveDown(int pixels)
         {
-            return false;
+            try
+            {
+                // Clamps to Bottom - 1, since Bottom is exclusive.
+                if (!this.positionOutOfBounds(this.mCurrentPixelX, this.mCurrentPixelY + pixels))
+                {
+                    this.mCurrentPixelY = this.mCurrentPixelY + pixels;
+
+                    setScreenDisplayArea();
+
+                    if (this.checkScreenBufferZone() == false)
+                        startGetTileBuffer(this.mCurrentPixelX, this.mCurrentPixelY, this.mMapInfo.DetailLevels[this.mDetailLevelIndex]);
+
+                    return true;
+                }
+                else if (!positionOutOfBounds(this.mCurrentPixelX, this.mCurrentPixelY + 1))
+                {
+                    this.mCurrentPixelY = this.mDetailLevelPixelBounds.Bottom - 1;
+
+                    this.setScreenDisplayArea();
+
+                    return true;
+                }
+                else
+                    return false;
+            }
+            catch
+            {
+                throw new Exception("Error updating map view.");
+            }
         }
 
         /// <summary>
