@@ -87,9 +87,21 @@ namespace ZendeTra.Tests
             AppState.Save();
         }
 
+        /// <summary>
+        /// Waits until the map's tiles are fetched and the view is told; a viewer closed before
+        /// then would report the late news as an error.
+        /// </summary>
         private static void waitForMap()
         {
-            Ui.WaitFor("the map's tiles", delegate { return ZendeTra.UI.Program.Map != null && !ZendeTra.UI.Program.Map.UpdatePending; });
+            Ui.WaitFor("the map's tiles", delegate { return ZendeTra.UI.Program.Map == null || !ZendeTra.UI.Program.Map.UpdatePending; });
+            DateTime told = DateTime.Now.AddMilliseconds(200);
+            Ui.WaitFor("the view", delegate { return DateTime.Now > told; });
+        }
+
+        private static void close(frmViewer viewer)
+        {
+            waitForMap();
+            viewer.Close();
         }
 
         private static Color screenCentre(frmViewer viewer, int down)
@@ -138,6 +150,7 @@ namespace ZendeTra.Tests
                 Assert.True(File.Exists(Path.Combine(folder, "AppState.xml")));
 
                 click(Ui.Field(viewer, "mnuMain_Menu_About"));
+                waitForMap();
                 click(Ui.Field(viewer, "mnuMain_Exit"));
             });
             Ui.When<frmAbout>(delegate(frmAbout about)
@@ -178,7 +191,7 @@ namespace ZendeTra.Tests
                 Assert.True(map.GoToPosition((centreTileX + 1) * 256 + 128, centreTileY * 256 + 200));
                 waitForMap();
                 Assert.Equal(PLACEHOLDER, screenCentre(viewer, 0));
-                viewer.Close();
+                close(viewer);
             });
 
             runViewer();
@@ -193,6 +206,7 @@ namespace ZendeTra.Tests
             Ui.When<frmViewer>(delegate(frmViewer viewer)
             {
                 openMapByMenu(viewer, denverMap);
+                waitForMap();
                 click(Ui.Field(viewer, "mnuMain_Exit"));
             });
             runViewer();
@@ -202,7 +216,7 @@ namespace ZendeTra.Tests
             {
                 waitForMap();
                 reopened = ZendeTra.UI.Program.Map.MapInfo.FilePath;
-                viewer.Close();
+                close(viewer);
             });
             runViewer();
 
@@ -234,7 +248,7 @@ namespace ZendeTra.Tests
                 Assert.Same(up, zoomOut.Image);
                 waitForMap();
                 Assert.Equal(pixelX, map.PixelX);
-                viewer.Close();
+                close(viewer);
             });
             runViewer();
             Assert.Empty(Ui.Messages);
@@ -272,7 +286,7 @@ namespace ZendeTra.Tests
                 {
                 }
                 Assert.Equal((centreTileX - 2) * 256, map.PixelX);
-                viewer.Close();
+                close(viewer);
             });
             runViewer();
             Assert.Empty(Ui.Messages);
@@ -346,9 +360,254 @@ namespace ZendeTra.Tests
                 Assert.Equal(screen.Height - 32 - 8, zoomOut.ScreenPosition.Y);
                 Arrow arrow = (Arrow)Ui.Field(viewer, "mArrow");
                 Assert.Equal(new Point(screen.Width / 2 - 16, screen.Height / 2 - 16), arrow.ScreenPosition.Location);
-                viewer.Close();
+                close(viewer);
             });
             runViewer();
+            Assert.Empty(Ui.Messages);
+        }
+    
+        /// <summary>
+        /// The GPS receiver's stand-in (stubs/gps-device), as its start script makes it: a pty pair
+        /// whose port end is a /dev/ttyUSB name, fed a sentence at a time.
+        /// </summary>
+        private sealed class GpsDevice : IDisposable
+        {
+            public const string PORT = "/dev/ttyUSB97";
+            private Process socat;
+            private FileStream feed;
+
+            public GpsDevice()
+            {
+                // a link left by an earlier run would stand for the new port until it is replaced
+                File.Delete(PORT);
+                string feedPath = Path.Combine(Path.GetTempPath(), "gps-feed-" + Guid.NewGuid().ToString("N"));
+                string start = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "../../../../stubs/gps-device/start.sh"));
+                ProcessStartInfo info = new ProcessStartInfo("bash", "\"" + start + "\" " + PORT + " " + feedPath);
+                info.UseShellExecute = false;
+                socat = Process.Start(info);
+                for (int i = 0; i < 100 && !(File.Exists(PORT) && File.Exists(feedPath)); i++)
+                    Thread.Sleep(50);
+                feed = new FileStream(feedPath, FileMode.Open, FileAccess.Write);
+            }
+
+            public void Send(string sentence)
+            {
+                byte[] line = Encoding.ASCII.GetBytes(sentence + "\r\n");
+                feed.Write(line, 0, line.Length);
+                feed.Flush();
+            }
+
+            public void Dispose()
+            {
+                feed.Close();
+                socat.Kill();
+                socat.WaitForExit();
+                File.Delete(PORT);
+            }
+        }
+
+        private static string[] gpsLabels(frmGpsData gps)
+        {
+            string[] names = { "lblPort", "lblSatellites", "lblFix", "lblLatitude", "lblLongitude", "lblAltitude", "lblHeading", "lblSpeed" };
+            return Array.ConvertAll(names, delegate(string name) { return ((Label)Ui.Field(gps, name)).Text; });
+        }
+
+        private static void startStop(frmGpsData gps, string after)
+        {
+            MenuItem item = (MenuItem)Ui.Field(gps, "mnuMain_StartStop");
+            item.PerformClick();
+            Ui.WaitFor("the GPS menu to offer " + after, delegate { return item.Text == after && item.Enabled; });
+        }
+
+        [Fact]
+        public void GpsScreenStartsReadsAndStopsTheReceiver()
+        {
+            string[] metric = null, english = null, stopped = null;
+            bool stoppedByNewRate = false;
+
+            using (GpsDevice device = new GpsDevice())
+            {
+                Ui.When<frmViewer>(delegate(frmViewer viewer)
+                {
+                    AppSettings.GpsPort = GpsDevice.PORT;
+                    AppSettings.GpsBaudRate = 4800;
+                    AppSettings.UnitSystem = UnitSystem.Metric;
+                    click(Ui.Field(viewer, "mnuMain_Gps"));
+                    // Exit stops the running GPS, then saves the settings.
+                    click(Ui.Field(viewer, "mnuMain_Exit"));
+                });
+                Ui.When<frmGpsData>(delegate(frmGpsData gps)
+                {
+                    startStop(gps, "Stop");
+                    device.Send(GGA);
+                    device.Send(VTG);
+                    Ui.WaitFor("readings", delegate { return gpsLabels(gps)[7] != "-" && gpsLabels(gps)[2] != "-"; });
+                    metric = gpsLabels(gps);
+
+                    AppSettings.UnitSystem = UnitSystem.English;
+                    device.Send(GGA);
+                    device.Send(VTG);
+                    Ui.WaitFor("English units", delegate { return gpsLabels(gps)[5].EndsWith("ft") && gpsLabels(gps)[7].EndsWith("mph"); });
+                    english = gpsLabels(gps);
+
+                    startStop(gps, "Start");
+                    stopped = gpsLabels(gps);
+
+                    // a new baud rate stops a running GPS
+                    startStop(gps, "Stop");
+                    ((MenuItem)Ui.Field(gps, "mnuMainSettings")).PerformClick();
+                    Ui.WaitFor("the GPS to stop", delegate { return ((MenuItem)Ui.Field(gps, "mnuMain_StartStop")).Text == "Start"; });
+                    stoppedByNewRate = ZendeTra.UI.Program.Gps.GpsState == DeviceState.Stopped;
+                    startStop(gps, "Stop");
+                    gps.Close();
+                });
+                Ui.When<frmOptions>(delegate(frmOptions options)
+                {
+                    ((ComboBox)Ui.Field(options, "cboBaudRate")).SelectedItem = "9600";
+                    options.Close();
+                });
+
+                runViewer();
+            }
+
+            Assert.Equal(new string[] { GpsDevice.PORT, "7", "GPS Fix", "47\u00b0 36.000' N", "122\u00b0 18.0000' W", "52 m", "90\u00b0 (E)", "36 kph" }, metric);
+            Assert.Equal("171 ft", english[5]);
+            Assert.Equal("22 mph", english[7]);
+            Assert.Equal(new string[] { "-", "-", "-", "-" }, new string[] { stopped[1], stopped[2], stopped[6], stopped[7] });
+            Assert.True(stoppedByNewRate);
+            Assert.Equal(DeviceState.Stopped, ZendeTra.UI.Program.Gps.GpsState);
+            Assert.Contains("<add key=\"GpsBaudRate\" value=\"9600\" />", File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml")));
+            Assert.Empty(Ui.Messages);
+        }
+
+        [Fact]
+        public void GpsStartIsRefusedWithoutPortOrBaudRateAndSettingsOpenTheGpsTab()
+        {
+            int tab = -1;
+            Ui.When<frmViewer>(delegate(frmViewer viewer)
+            {
+                AppSettings.GpsPort = "";
+                AppSettings.GpsBaudRate = 4800;
+                click(Ui.Field(viewer, "mnuMain_Gps"));
+                close(viewer);
+            });
+            Ui.When<frmGpsData>(delegate(frmGpsData gps)
+            {
+                ((MenuItem)Ui.Field(gps, "mnuMain_StartStop")).PerformClick();
+                AppSettings.GpsPort = GpsDevice.PORT;
+                AppSettings.GpsBaudRate = 0;
+                ((MenuItem)Ui.Field(gps, "mnuMain_StartStop")).PerformClick();
+                ((MenuItem)Ui.Field(gps, "mnuMainSettings")).PerformClick();
+                gps.Close();
+            });
+            Ui.When<frmOptions>(delegate(frmOptions options)
+            {
+                tab = ((TabControl)Ui.Field(options, "tabOptions")).SelectedIndex;
+                options.Close();
+            });
+
+            runViewer();
+
+            Assert.Equal(new string[] { "You must select a COM port before starting the GPS.", "You must select a baud rate before starting the GPS." }, Ui.Messages.ToArray());
+            Assert.Equal((int)OptionsTab.GPS, tab);
+            Assert.Null(ZendeTra.UI.Program.Gps);
+        }
+
+        [Fact]
+        public void OptionsAreSavedOnExitAndShownAgainAtTheNextStart()
+        {
+            object[] shown = null;
+            bool portListed = false;
+
+            using (GpsDevice device = new GpsDevice())
+            {
+                Ui.When<frmViewer>(delegate(frmViewer viewer)
+                {
+                    click(Ui.Field(viewer, "mnuMain_Menu_Options"));
+                    waitForMap();
+                    click(Ui.Field(viewer, "mnuMain_Exit"));
+                });
+                Ui.When<frmOptions>(delegate(frmOptions options)
+                {
+                    ((ComboBox)Ui.Field(options, "cboPort")).SelectedItem = GpsDevice.PORT;
+                    ((ComboBox)Ui.Field(options, "cboBaudRate")).SelectedItem = "4800";
+                    ((ComboBox)Ui.Field(options, "cboUnit")).SelectedItem = "English";
+                    options.Close();
+                });
+                runViewer();
+
+                Ui.When<frmViewer>(delegate(frmViewer viewer)
+                {
+                    click(Ui.Field(viewer, "mnuMain_Menu_Options"));
+                    close(viewer);
+                });
+                Ui.When<frmOptions>(delegate(frmOptions options)
+                {
+                    ComboBox port = (ComboBox)Ui.Field(options, "cboPort");
+                    portListed = port.Items.Contains(GpsDevice.PORT);
+                    shown = new object[] { port.SelectedItem, ((ComboBox)Ui.Field(options, "cboBaudRate")).SelectedItem, ((ComboBox)Ui.Field(options, "cboUnit")).SelectedItem };
+                    options.Close();
+                });
+                runViewer();
+            }
+
+            Assert.True(portListed);
+            Assert.Equal(new object[] { GpsDevice.PORT, "4800", "English" }, shown);
+            string saved = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml"));
+            Assert.Contains("<add key=\"GpsPort\" value=\"" + GpsDevice.PORT + "\" />", saved);
+            Assert.Contains("<add key=\"UnitSystem\" value=\"english\" />", saved);
+            Assert.Empty(Ui.Messages);
+        }
+
+        [Fact]
+        public void MapFollowsTheGpsWithAHeadingArrowUntilItStops()
+        {
+            int pixelX, pixelY;
+            VirtualEarthTileSystem.LatLongToPixelXY(47.6, -122.3, 12, out pixelX, out pixelY);
+            startWithMap(seattleMap);
+
+            using (GpsDevice device = new GpsDevice())
+            {
+                Ui.When<frmViewer>(delegate(frmViewer viewer)
+                {
+                    waitForMap();
+                    ZendeTra.Map.Map map = ZendeTra.UI.Program.Map;
+                    Assert.True(map.MoveRight(300));
+                    AppSettings.GpsPort = GpsDevice.PORT;
+                    AppSettings.GpsBaudRate = 4800;
+                    click(Ui.Field(viewer, "mnuMain_Gps"));
+
+                    device.Send(GGA);
+                    Ui.WaitFor("the map at the position", delegate { return (bool)Ui.Field(viewer, "mShowPositionArrow") && map.PixelX == pixelX; });
+                    Assert.Equal(pixelY, map.PixelY);
+                    device.Send(VTG);
+                    Ui.WaitFor("the heading", delegate { return (VelocityDirection)Ui.Field(Ui.Field(viewer, "mArrow"), "mDirection") == VelocityDirection.E; });
+                    Assert.Equal(ARROW, screenCentre(viewer, 0));
+                    // no panning while the GPS runs
+                    Ui.Raise(viewer, "OnKeyDown", new KeyEventArgs(Keys.Right));
+                    Assert.Equal(pixelX, map.PixelX);
+
+                    device.Send("$GPGGA,120100,0000.000,N,00000.0000,E,1,07,1.0,0.0,M,,M,,*00");
+                    Ui.WaitFor("the arrow to hide off the map", delegate { return !(bool)Ui.Field(viewer, "mShowPositionArrow"); });
+                    Assert.Equal(pixelX, map.PixelX);
+
+                    click(Ui.Field(viewer, "mnuMain_Gps"));
+                    Ui.WaitFor("the arrow to go", delegate { return Ui.Field(viewer, "mArrow") == null; });
+                    close(viewer);
+                });
+                Ui.When<frmGpsData>(delegate(frmGpsData gps)
+                {
+                    startStop(gps, "Stop");
+                    gps.Close();
+                });
+                Ui.When<frmGpsData>(delegate(frmGpsData gps)
+                {
+                    startStop(gps, "Start");
+                    gps.Close();
+                });
+
+                runViewer();
+            }
             Assert.Empty(Ui.Messages);
         }
     }

@@ -301,13 +301,13 @@ namespace ZendeTra.UI
                 try
                 {
                     VelocityChangedHandler velocityHandler = new VelocityChangedHandler(Gps_VelocityChanged);
-                    // Invoke on a disposed form throws ObjectDisposedException; that update is
-                    // dropped.
+                    // Invoke on a closed or disposed form throws InvalidOperationException (or
+                    // ObjectDisposedException, one of its kind); that update is dropped.
                     this.Invoke(velocityHandler, new object[] { velocity });
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
-                    // do nothing, program exited prematurely
+                    // do nothing, the form is closed or the program exited prematurely
                 }
             }
             else
@@ -342,9 +342,9 @@ namespace ZendeTra.UI
                     PositionChangedHandler positionHandler = new PositionChangedHandler(Gps_PositionChanged);
                     this.Invoke(positionHandler, new object[] { position });
                 }
-                catch(ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
-                    // do nothing, program exited prematurely
+                    // do nothing, the form is closed or the program exited prematurely
                 }
             }
             else
@@ -496,9 +496,9 @@ namespace ZendeTra.UI
                     GenericHandler d = new GenericHandler(Gps_GpsStarted);
                     this.Invoke(d);
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
-                    // do nothing, program exited prematurely
+                    // do nothing, the form is closed or the program exited prematurely
                 }
             }
             else
@@ -520,9 +520,9 @@ namespace ZendeTra.UI
                     GenericHandler d = new GenericHandler(Gps_GpsStopped);
                     this.Invoke(d);
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
-                    // do nothing, program exited prematurely
+                    // do nothing, the form is closed or the program exited prematurely
                 }
             }
             else
