@@ -107,6 +107,39 @@ namespace ZendeTra.Tests
         }
     
         [Fact]
+        public void ASecondOptionsWindowBuildsItsOwnPreview()
+        {
+            int[] previewTiles = new int[2];
+            for (int i = 0; i < 2; i++)
+            {
+                int window = i;
+                Ui.When<frmDownloadOptions>(delegate(frmDownloadOptions options)
+                {
+                    ((Button)Ui.Field(options, "btnTiles")).PerformClick();
+                    options.Close();
+                });
+                Ui.When<frmSelectTiles>(delegate(frmSelectTiles select)
+                {
+                    previewTiles[window] = ((Control)Ui.Field(select, "panTiles")).Controls.Count;
+                    ((Button)Ui.Field(select, "btnOK")).PerformClick();
+                });
+            }
+
+            Ui.Run(delegate
+            {
+                frmMain main = new frmMain();
+                main.Show();
+                main.MapForm.SetCenterCoords("47.6", "-122.3", "14");
+                ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
+                main.MapForm.SetCenterCoords("47.7", "-122.2", "14");
+                ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
+                main.Close();
+            });
+
+            Assert.Equal(new int[] { 36, 36 }, previewTiles);
+        }
+
+        [Fact]
         public void DownloadStartsFromThePagesCentreAndViewType()
         {
             int pixelX = 0, pixelY = 0, level = 0;

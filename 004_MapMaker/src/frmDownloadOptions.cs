@@ -232,8 +232,8 @@ namespace MapMaker
 
                 worker.DoWork += new DoWorkEventHandler(getPreview);
                 worker.RunWorkerCompleted += new RunWorkerCompletedEventHandler(previewComplete);
-                // The event is static, so this handler stays subscribed after the form is gone,
-                // and each preview build adds another subscription.
+                // The event is static, so this handler is taken off again once the preview is
+                // complete, before this form and its progress dialog are gone.
                 VirtualEarthTileAccess.GotPreviewImage += new VirtualEarthTileAccess.GotFileHandler(TileAccess_GotPreviewImage);
 
                 progressForm = new frmProgress();
@@ -251,6 +251,7 @@ namespace MapMaker
                 worker.RunWorkerAsync();
 
                 progressForm.ShowDialog(this);
+                VirtualEarthTileAccess.GotPreviewImage -= new VirtualEarthTileAccess.GotFileHandler(TileAccess_GotPreviewImage);
                
             }
 
