@@ -24,6 +24,8 @@ namespace ZendeTra.Tests
         private static List<KeyValuePair<Predicate<Form>, Action<Form>>> steps = new List<KeyValuePair<Predicate<Form>, Action<Form>>>();
         public static List<string> Messages = new List<string>();
         private static Exception stepError;
+        // The forms that a posted step is still acting on; no later step takes them meanwhile.
+        private static List<Form> acting = new List<Form>();
 
         private static void start()
         {
@@ -164,7 +166,7 @@ namespace ZendeTra.Tests
         {
             foreach (Form form in new ArrayList(Application.OpenForms))
             {
-                if (!form.Visible)
+                if (!form.Visible || acting.Contains(form))
                     continue;
                 if (steps.Count > 0 && steps[0].Key(form))
                 {
@@ -172,6 +174,7 @@ namespace ZendeTra.Tests
                     // again until this handler returns.
                     Action<Form> act = steps[0].Value;
                     steps.RemoveAt(0);
+                    acting.Add(form);
                     host.BeginInvoke((MethodInvoker)delegate
                     {
                         try { act(form); }
@@ -183,6 +186,7 @@ namespace ZendeTra.Tests
                                 if (open != host)
                                     open.Close();
                         }
+                        finally { acting.Remove(form); }
                     });
                     return;
                 }

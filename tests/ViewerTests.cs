@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.Data.SqlServerCe;
 using System.Drawing;
@@ -350,6 +351,9 @@ namespace ZendeTra.Tests
             {
                 waitForMap();
                 Ui.SetField(viewer, "mArrow", new Arrow(viewer.ClientRectangle));
+                viewer.Update();
+                List<Rectangle> painted = new List<Rectangle>();
+                viewer.Paint += delegate(object sender, PaintEventArgs e) { painted.Add(e.ClipRectangle); };
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
                 viewer.ClientSize = new Size(viewer.ClientSize.Height, viewer.ClientSize.Width);
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle0;
@@ -358,6 +362,8 @@ namespace ZendeTra.Tests
                 Assert.Equal(screen, ZendeTra.UI.Program.Map.ScreenBuffer.Size);
                 MapControl zoomOut = ((MapControls)Ui.Field(viewer, "mMapControls")).ZoomOut;
                 Assert.Equal(screen.Height - 32 - 8, zoomOut.ScreenPosition.Y);
+                // the new layout is drawn at once, not only the newly exposed strip
+                Ui.WaitFor("the zoom-out button drawn at its new place", delegate { return painted.Exists(delegate(Rectangle clip) { return clip.Contains(zoomOut.ScreenPosition); }); });
                 Arrow arrow = (Arrow)Ui.Field(viewer, "mArrow");
                 Assert.Equal(new Point(screen.Width / 2 - 16, screen.Height / 2 - 16), arrow.ScreenPosition.Location);
                 close(viewer);
@@ -589,6 +595,7 @@ namespace ZendeTra.Tests
 
                     device.Send("$GPGGA,120100,0000.000,N,00000.0000,E,1,07,1.0,0.0,M,,M,,*00");
                     Ui.WaitFor("the arrow to hide off the map", delegate { return !(bool)Ui.Field(viewer, "mShowPositionArrow"); });
+                    Ui.WaitFor("the arrow to go from the screen", delegate { return map.ScreenBuffer.GetPixel(map.ScreenBuffer.Width / 2, map.ScreenBuffer.Height / 2).ToArgb() != ARROW.ToArgb(); });
                     Assert.Equal(pixelX, map.PixelX);
 
                     click(Ui.Field(viewer, "mnuMain_Gps"));

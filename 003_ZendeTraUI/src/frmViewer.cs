@@ -314,6 +314,7 @@ namespace ZendeTra.UI
                         else
                         {
                             mShowPositionArrow = false;
+                            this.Invalidate();
                         }
                     }
                 }
@@ -499,6 +500,7 @@ namespace ZendeTra.UI
                         mMapControls.ScreenRectangle = this.ClientRectangle;
                         if (mArrow != null)
                             mArrow.ScreenRectangle = this.ClientRectangle;
+                        this.Invalidate();
                     }
                 }
             }
