@@ -1,5 +1,7 @@
 using System;
+using System.Globalization;
 using System.Reflection;
+using System.Threading;
 using Xunit;
 using ZendeTra.GPS;
 
@@ -48,6 +50,24 @@ namespace ZendeTra.Tests
 
             receive(gps, "$GPGGA,000002,3351.000,S,15112.000,W,0,00,,,M,,M,,*47");
             Assert.Equal("No Fix", gps.Position.FixQualityString);
+
+            // NMEA's decimal point is read as such where the host's decimal mark is a comma.
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                receive(gps, "$GPGGA,123519,4807.038,N,01131.500,E,1,08,0.9,545.4,M,46.9,M,,*47");
+                Assert.Equal(7.038M, gps.Position.Latitude.Minutes);
+                Assert.Equal(31.5M, gps.Position.Longitude.Minutes);
+                Assert.Equal(545, gps.Position.Altitude.Meters);
+                receive(gps, "$GPVTG,054.7,T,034.4,M,005.5,N,010.2,K*48");
+                Assert.Equal(10.186M, gps.Velocity.KPH);
+                Assert.Equal(55, gps.Velocity.Angle);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
         }
 
         [Fact]

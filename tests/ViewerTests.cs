@@ -456,6 +456,15 @@ namespace ZendeTra.Tests
                     Ui.WaitFor("English units", delegate { return gpsLabels(gps)[5].EndsWith("ft") && gpsLabels(gps)[7].EndsWith("mph"); });
                     english = gpsLabels(gps);
 
+                    // a start right after a stop reads again
+                    bool restarted = false;
+                    ZendeTra.UI.Program.Gps.GpsStarted += delegate { restarted = true; };
+                    ZendeTra.UI.Program.Gps.StopGps();
+                    ZendeTra.UI.Program.Gps.StartGps(GpsDevice.PORT, 4800);
+                    Ui.WaitFor("the GPS to start again", delegate { return restarted; });
+                    device.Send(GGA.Replace(",07,", ",09,"));
+                    Ui.WaitFor("a reading after the restart", delegate { return gpsLabels(gps)[1] == "9"; });
+
                     startStop(gps, "Start");
                     stopped = gpsLabels(gps);
 

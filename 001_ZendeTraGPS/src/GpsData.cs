@@ -116,12 +116,20 @@ namespace ZendeTra.GPS
                mSerialPort.Stopped += new BluetoothSerial.GenericHandler(mSerialPort_Stopped);
                mSerialPort.OnError += new GpsErrorHandler( this.mSerialPort_OnError );
             }
-            // Create new thread here and call BluetoothSerial read data.
-            if (mGpsDataThread == null)
+            // Create new thread here and call BluetoothSerial read data. A read that StopGps
+            // aborted may not have ended yet; the new read starts once it has, as its finally
+            // block closes the port.
+            if (mGpsDataThread == null || (mGpsDataThread.ThreadState & ThreadState.AbortRequested) != 0)
             {
+               Thread stoppingThread = mGpsDataThread;
                // The port object's StartRead runs the whole read loop on this thread; the read
                // handlers run on it too.
-               mGpsDataThread = new Thread(new ThreadStart(mSerialPort.StartRead));
+               mGpsDataThread = new Thread(delegate()
+               {
+                  if (stoppingThread != null)
+                     stoppingThread.Join();
+                  mSerialPort.StartRead();
+               });
                // A background thread lets the process exit without waiting for the read loop.
                mGpsDataThread.IsBackground = true;
                mGpsDataThread.Name = "GPS Data Thread";
@@ -167,8 +175,9 @@ namespace ZendeTra.GPS
          if ( GpsStopped != null )
             this.GpsStopped();
 
-         // Clearing the thread lets a later StartGps start a new read.
-         if ( mGpsDataThread != null )
+         // Clearing the thread lets a later StartGps start a new read; a read started after this
+         // one was aborted is kept.
+         if ( mGpsDataThread == Thread.CurrentThread )
             mGpsDataThread = null;
       }
 

@@ -1,6 +1,7 @@
 namespace ZendeTra.GPS.NMEA
 {
    using System;
+   using System.Globalization;
 
    /// <summary>
    /// Represents the GPGGA message string as a NMEA structure.
@@ -62,7 +63,7 @@ namespace ZendeTra.GPS.NMEA
             {
                // Latitude is ddmm.mmmm: "4807.038" gives 48 degrees and 7.038 minutes.
                mLatitudeDegrees = Int32.Parse( mGgaParams[ 1 ].Substring( 0 , 2 ) );
-               mLatitudeMinutes = Decimal.Parse( mGgaParams[ 1 ].Substring( 2 , mGgaParams[ 1 ].Length - 2 ) );
+               mLatitudeMinutes = Decimal.Parse( mGgaParams[ 1 ].Substring( 2 , mGgaParams[ 1 ].Length - 2 ) , CultureInfo.InvariantCulture );
                // Anything other than "S", including an empty field, counts as North.
                if ( mGgaParams[ 2 ].Equals( "S" ) )
                   mLatitudeDirection = LatitudeDirection.S;
@@ -77,7 +78,7 @@ namespace ZendeTra.GPS.NMEA
                // Longitude has three degree digits: "01131.000" gives 11 degrees and 31.000
                // minutes.
                mLongitudeDegrees = Int32.Parse( mGgaParams[ 3 ].Substring( 0 , 3 ) );
-               mLongitudeMinutes = Decimal.Parse( mGgaParams[ 3 ].Substring( 3 , mGgaParams[ 3 ].Length - 3 ) );
+               mLongitudeMinutes = Decimal.Parse( mGgaParams[ 3 ].Substring( 3 , mGgaParams[ 3 ].Length - 3 ) , CultureInfo.InvariantCulture );
                if ( mGgaParams[ 4 ].Equals( "W" ) )
                   mLongitudeDirection = LongitudeDirection.W;
                else
@@ -96,7 +97,7 @@ namespace ZendeTra.GPS.NMEA
 
             // Get Altitude in meters.
             if ( !String.IsNullOrEmpty( mGgaParams[ 8 ] ) )
-               mPosition.Altitude.Update( Decimal.Parse( mGgaParams[ 8 ] ) );
+               mPosition.Altitude.Update( Decimal.Parse( mGgaParams[ 8 ] , CultureInfo.InvariantCulture ) );
          }
       }
    }

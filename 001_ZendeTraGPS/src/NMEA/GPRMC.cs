@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using ZendeTra.GPS;
 
 namespace ZendeTra.GPS.NMEA
@@ -35,7 +36,7 @@ namespace ZendeTra.GPS.NMEA
             // RMC fields after the prefix: index 6 is the speed in knots and index 7 the track
             // angle, matching Update's speed, angle order.
             if ( !string.IsNullOrEmpty( mRmcParams[6] ) && !string.IsNullOrEmpty( mRmcParams[7] ) )
-               mVelocity.Update( decimal.Parse( mRmcParams[6] ) , decimal.Parse( mRmcParams[7] ) );
+               mVelocity.Update( decimal.Parse( mRmcParams[6] , CultureInfo.InvariantCulture ) , decimal.Parse( mRmcParams[7] , CultureInfo.InvariantCulture ) );
          }
       }
    }

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 
 namespace ZendeTra.GPS.NMEA
 {
@@ -39,7 +40,7 @@ namespace ZendeTra.GPS.NMEA
             // VTG fields after the prefix: index 0 is the track angle and index 4 the speed in
             // knots, so Update takes speed first, then angle.
             if ( !string.IsNullOrEmpty( mVtgParams[4] ) && !string.IsNullOrEmpty( mVtgParams[0] ) )
-               mVelocity.Update( decimal.Parse( mVtgParams[4] ) , decimal.Parse( mVtgParams[0] ) );
+               mVelocity.Update( decimal.Parse( mVtgParams[4] , CultureInfo.InvariantCulture ) , decimal.Parse( mVtgParams[0] , CultureInfo.InvariantCulture ) );
          }
       }
    }
