@@ -117,7 +117,7 @@ namespace ZendeTra.Map.Data
         /// detail levels and file path to map file.</returns>
         internal MapInfo GetMapInfo()
         {
-            SqlCeDataReader myReader;
+            SqlCeDataReader myReader = null;
             string mapName = null;
             decimal centerLatitude = 0, centerLongitude = 0;
             int[] mapLevelsOfDetail = null;
@@ -168,6 +168,8 @@ namespace ZendeTra.Map.Data
             }
             catch
             {
+                if (myReader != null)
+                    myReader.Close();
                 throw new Exception("Error retriving map information.");
             }
         }
@@ -204,6 +206,8 @@ namespace ZendeTra.Map.Data
                     tileBounds.Height = Convert.ToInt32(myReader.GetValue(3)) - Convert.ToInt32(myReader.GetValue(2)) + 1;
                 }
 
+                myReader.Close();
+
                 // Each stored tile is 256 pixels square, so tile X 10 starts at pixel 2560. When
                 // no row matches, both rectangles stay empty.
                 pixelBounds.X = tileBounds.X * 256;
@@ -213,6 +217,8 @@ namespace ZendeTra.Map.Data
             }
             catch (Exception ex)
             {
+                if (myReader != null)
+                    myReader.Close();
                 // Unlike the other reads, failures here are reported through OnError and not
                 // thrown. The out rectangles are then left empty or partly filled.
                 if (OnError != null)
@@ -273,35 +279,36 @@ namespace ZendeTra.Map.Data
             {
                 //clear screen with a light gray background so it's obvious when we ran out of data.
                 bufferGraphics.FillRectangle(myBrush, 0, 0, bufferTileSize * tilePixelSize, bufferTileSize * tilePixelSize);
+                myBrush.Dispose();
 
-                // Integer division truncates toward zero. For size 3, (1-3)/2 is -1 and (3-1)/2 is
-                // 1, giving centre-1 to centre+1. An even size such as 4 gives the same -1 to +1
-                // range, so only 3 tiles are fetched per side.
+                // Integer division truncates toward zero. For size 3, (1-3)/2 is -1, giving
+                // centre-1 to centre+1. An even size such as 4 gives centre-1 to centre+2.
                 int minTileX = centerTileX + (1 - bufferTileSize) / 2;
-                int maxTileX = centerTileX + (bufferTileSize - 1) / 2;
+                int maxTileX = minTileX + bufferTileSize - 1;
                 int minTileY = centerTileY + (1 - bufferTileSize) / 2;
-                int maxTileY = centerTileY + (bufferTileSize - 1) / 2;
+                int maxTileY = minTileY + bufferTileSize - 1;
 
                 for (int x = minTileX; x <= maxTileX; x++)
                 {
                     for (int y = minTileY; y <= maxTileY; y++)
                     {
                         // Each tile needs its own query, so a size of 3 costs 9 queries per
-                        // refill.
+                        // refill. The previous pass's image, already drawn, is released first.
+                        if (image != null) image.Dispose();
                         image = GetTileImage(x, y, levelOfDetail);
 
                         if (image != null)
                         {
-                            // The destination is measured from the centre tile plus one column and
-                            // row. With centre 5, tile 4 lands at column 0 and tile 6 at column 2.
-                            bufferGraphics.DrawImage(image, (x + 1 - centerTileX) * tilePixelSize, (y + 1 - centerTileY) * tilePixelSize);
+                            // The destination is measured from the first fetched tile. With centre
+                            // 5 and size 3, tile 4 lands at column 0 and tile 6 at column 2.
+                            bufferGraphics.DrawImage(image, (x - minTileX) * tilePixelSize, (y - minTileY) * tilePixelSize);
                             // Only real tiles are counted, so a grid of placeholders alone yields
                             // empty bounds.
                             count++;
                         }
                         else
                         {
-                            bufferGraphics.DrawImage(mImageNotAvailable, (x + 1 - centerTileX) * tilePixelSize, (y + 1 - centerTileY) * tilePixelSize);
+                            bufferGraphics.DrawImage(mImageNotAvailable, (x - minTileX) * tilePixelSize, (y - minTileY) * tilePixelSize);
                         }
                     }
                 }
@@ -311,7 +318,7 @@ namespace ZendeTra.Map.Data
                 //otherwise we're out of data, return nothing.
                 if (count > 0)
                 {
-                    // Only the image from the last loop pass is released here.
+                    // Earlier images are released in the loop; the last one is released here.
                     if (image != null) image.Dispose(); //get rid of the left over image
 
                     // The tile origin is the first fetched tile. With centre 5, size 3 and

@@ -45,8 +45,8 @@ namespace ZendeTra.Map.VirtualEarth
         #region Private Member Variables
 
         /// <summary>
-        /// Set when a fetch is queued and cleared only in VirtualEarthMap_TileBufferUpdated. While
-        /// it is set, further fetch requests are ignored and zooming is refused.
+        /// Set when a fetch is queued and cleared once its image is installed or the fetch fails.
+        /// While it is set, further fetch requests are ignored and zooming is refused.
         /// </summary>
         private bool mTileUpdatePending = false;
         private SolidBrush mBackgroundBrush = new SolidBrush(Color.LightGray);
@@ -181,7 +181,10 @@ namespace ZendeTra.Map.VirtualEarth
             {
                 this.mScreenRectangle = value;
 
-                // Callers must read ScreenBuffer and ScreenGraphics again after setting this.
+                // Callers must read ScreenBuffer and ScreenGraphics again after setting this, as
+                // the old ones are released.
+                this.mScreenGraphics.Dispose();
+                this.mScreenBuffer.Dispose();
                 this.mScreenBuffer = new Bitmap(this.mScreenRectangle.Width, this.mScreenRectangle.Height);
                 this.mScreenGraphics = Graphics.FromImage(mScreenBuffer);
 
@@ -284,12 +287,12 @@ namespace ZendeTra.Map.VirtualEarth
 
                 VirtualEarthTileSystem.LatLongToPixelXY(this.mMapInfo.CenterLatitude, this.mMapInfo.CenterLongitude, this.mMapInfo.DetailLevels[0], out this.mCurrentPixelX, out this.mCurrentPixelY);
 
+                this.mScreenRectangle = new Rectangle(0, 0, screenSize.Width, screenSize.Height);
+
                 setScreenDisplayArea();
 
                 // Queues nothing if an earlier fetch is still pending.
                 startGetTileBuffer(this.mCurrentPixelX, this.mCurrentPixelY, this.mMapInfo.DetailLevels[0]);
-
-                this.mScreenRectangle = new Rectangle(0, 0, screenSize.Width, screenSize.Height);
             }
             catch
             {
@@ -327,7 +330,8 @@ namespace ZendeTra.Map.VirtualEarth
 
         /// <summary>
         /// Runs on a thread-pool thread. Exceptions are reported through OnMapError because nothing
-        /// else on this thread handles them. After a failure mTileUpdatePending stays set.
+        /// else on this thread handles them. A failure clears mTileUpdatePending, so a later move
+        /// or zoom fetches again.
         /// </summary>
         private void getTileBuffer(object point)
         {
@@ -356,6 +360,7 @@ namespace ZendeTra.Map.VirtualEarth
             }
             catch (Exception ex)
             {
+                this.mTileUpdatePending = false;
                 if (OnMapError != null)
                     OnMapError(ex, "Error updating map view.");
             }
@@ -431,13 +436,13 @@ namespace ZendeTra.Map.VirtualEarth
         /// <summary>
         /// Runs on the fetch's thread-pool thread, and the order of steps matters. The bounds are
         /// stored first so setScreenDisplayArea converts the current position using the new buffer
-        /// origin. Then the new image is installed, and only then are listeners told.
+        /// origin. Then the new image is installed, and only then is the next fetch let in and are
+        /// listeners told.
         /// </summary>
         void VirtualEarthMap_TileBufferUpdated(Rectangle bufferTileBounds, Rectangle bufferPixelBounds, Rectangle detailLevelTileBounds, Rectangle detailLevelPixelBounds)
         {
             try
             {
-                this.mTileUpdatePending = false;
                 this.mTileBufferTileBounds = bufferTileBounds;
                 this.mTileBufferPixelBounds = bufferPixelBounds;
                 this.mDetailLevelTileBounds = detailLevelTileBounds;
@@ -448,9 +453,11 @@ namespace ZendeTra.Map.VirtualEarth
                 // A copy, so the next fetch can overwrite mUpdateBuffer while this image is on
                 // screen.
                 this.mTileBuffer = (Bitmap)this.mUpdateBuffer.Clone();
+                this.mTileUpdatePending = false;
 
                 //Fire off event that the view has been updated
-                MapViewUpdated();
+                if (MapViewUpdated != null)
+                    MapViewUpdated();
 
                 // Forces a collection right after the previous tile-buffer bitmap stopped being
                 // referenced here.
@@ -458,6 +465,7 @@ namespace ZendeTra.Map.VirtualEarth
             }
             catch(Exception ex)
             {
+                this.mTileUpdatePending = false;
                 if (OnMapError != null)
                     OnMapError(ex, "Error updating map view.");
             }
