@@ -346,21 +346,25 @@ namespace ZendeTra.Tests
         [Fact]
         public void RotationLaysOutTheMapButtonsAndArrowAgain()
         {
-            startWithMap(seattleMap);
+            startWithMap("");
             Ui.When<frmViewer>(delegate(frmViewer viewer)
             {
-                waitForMap();
+                MapControl zoomOut = ((MapControls)Ui.Field(viewer, "mMapControls")).ZoomOut;
+                // a rotation with no map open lays out the buttons of the map opened after it
+                SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
+                viewer.ClientSize = new Size(viewer.ClientSize.Height, viewer.ClientSize.Width);
+                openMapByMenu(viewer, seattleMap);
+                Assert.Equal(viewer.ClientSize.Height - 32 - 8, zoomOut.ScreenPosition.Y);
+
                 Ui.SetField(viewer, "mArrow", new Arrow(viewer.ClientRectangle));
                 viewer.Update();
                 List<Rectangle> painted = new List<Rectangle>();
                 viewer.Paint += delegate(object sender, PaintEventArgs e) { painted.Add(e.ClipRectangle); };
-                SystemSettings.ScreenOrientation = ScreenOrientation.Angle90;
-                viewer.ClientSize = new Size(viewer.ClientSize.Height, viewer.ClientSize.Width);
                 SystemSettings.ScreenOrientation = ScreenOrientation.Angle0;
+                viewer.ClientSize = new Size(viewer.ClientSize.Height, viewer.ClientSize.Width);
 
                 Size screen = viewer.ClientSize;
                 Assert.Equal(screen, ZendeTra.UI.Program.Map.ScreenBuffer.Size);
-                MapControl zoomOut = ((MapControls)Ui.Field(viewer, "mMapControls")).ZoomOut;
                 Assert.Equal(screen.Height - 32 - 8, zoomOut.ScreenPosition.Y);
                 // the new layout is drawn at once, not only the newly exposed strip
                 Ui.WaitFor("the zoom-out button drawn at its new place", delegate { return painted.Exists(delegate(Rectangle clip) { return clip.Contains(zoomOut.ScreenPosition); }); });

@@ -20,13 +20,14 @@ namespace ZendeTra.UI
         {
             try
             {
+                mSettings = new Dictionary<string, string>();
                 mSettingsPath = Path.Combine(Program.AppPath, "AppSettings.xml");
                 
                 if (!File.Exists(mSettingsPath))
                 {
                     Cursor.Current = Cursors.WaitCursor;
                     // createSettingsFile throws on failure. The catch below shows its message, and
-                    // mSettings then stays null.
+                    // mSettings then stays empty.
                     createSettingsFile();
                 }
 
@@ -37,7 +38,6 @@ namespace ZendeTra.UI
                 // createSettingsFile writes are not loaded, so Save does not write them back.
                 XmlNodeList nodes = doc.SelectSingleNode("//configuration/appSettings").ChildNodes;
 
-                mSettings = new Dictionary<string, string>();
                 foreach (XmlNode node in nodes)
                 {
                     // A duplicate key makes Add throw, which abandons the load.
@@ -137,7 +137,7 @@ namespace ZendeTra.UI
         #endregion
 
         /// <summary>
-        /// Rewrites the file from the dictionary. Errors are caught here without a message.
+        /// Rewrites the file from the dictionary. Errors are caught here and shown.
         /// </summary>
         public static void Save()
         {
@@ -171,6 +171,7 @@ namespace ZendeTra.UI
                 {
                     writer.Close();
                 }
+                Program.ShowError("Error", "Error saving application settings.");
             }
         }
 

@@ -18,13 +18,14 @@ namespace ZendeTra.UI
         private static string mStatePath;
 
         /// <summary>
-        /// Runs once, on first use of any member. If loading fails, the error is shown, mState is
-        /// left null, and later property access throws.
+        /// Runs once, on first use of any member. If loading fails, the error is shown and mState
+        /// is left empty, so the properties read as unset.
         /// </summary>
         static AppState()
         {
             try
             {
+                mState = new Dictionary<string, string>();
                 mStatePath = Path.Combine(Program.AppPath, "AppState.xml");
                 
                 if (!File.Exists(mStatePath))
@@ -40,7 +41,6 @@ namespace ZendeTra.UI
 
                 XmlNodeList nodes = doc.SelectSingleNode("//configuration/appState").ChildNodes;
 
-                mState = new Dictionary<string, string>();
                 foreach (XmlNode node in nodes)
                 {
                     // Each child needs key and value attributes. A duplicate key makes

@@ -269,6 +269,7 @@ namespace ZendeTra.UI
                 mArrow = null;
                 // Clearing both the arrow and the flag makes the next paint draw the plain map.
                 mShowPositionArrow = false;
+                this.Invalidate();
             }
         }
 
@@ -492,12 +493,13 @@ namespace ZendeTra.UI
                     // If the screen orientation changes, resize and draw the
                     // map image according to the new orientation
                     mScreenOrientation = SystemSettings.ScreenOrientation;
+                    // The map, the buttons and the arrow each keep their own copy of the screen
+                    // rectangle, so all three must be updated together. The buttons are laid out
+                    // even with no map open, as a map opened later shows them as they are.
+                    mMapControls.ScreenRectangle = this.ClientRectangle;
                     if (Program.Map != null)
                     {
-                        // The map, the buttons and the arrow each keep their own copy of the
-                        // screen rectangle, so all three must be updated together.
                         Program.Map.ScreenRectangle = this.ClientRectangle;
-                        mMapControls.ScreenRectangle = this.ClientRectangle;
                         if (mArrow != null)
                             mArrow.ScreenRectangle = this.ClientRectangle;
                         this.Invalidate();
