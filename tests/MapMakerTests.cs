@@ -15,12 +15,26 @@ namespace ZendeTra.Tests
 {
     public class MapMakerTests
     {
+        private static IWebProxy tileServer;
+
         static MapMakerTests()
         {
             Ui.RunAs("MapMaker.exe");
             // The tile stand-in, reached as the map maker reaches it: as the web proxy.
             TcpListener server = TileServer.Program.Start(0);
-            WebRequest.DefaultWebProxy = new WebProxy("http://" + server.LocalEndpoint + "/");
+            tileServer = new WebProxy("http://" + server.LocalEndpoint + "/");
+            WebRequest.DefaultWebProxy = tileServer;
+        }
+
+        /// <summary>
+        /// Makes the tile servers unreachable until the proxy is set back to tileServer.
+        /// </summary>
+        private static void tileServerDown()
+        {
+            TcpListener closed = new TcpListener(IPAddress.Loopback, 0);
+            closed.Start();
+            WebRequest.DefaultWebProxy = new WebProxy("http://" + closed.LocalEndpoint + "/");
+            closed.Stop();
         }
 
         private static string newFolder()
@@ -54,6 +68,8 @@ namespace ZendeTra.Tests
                 Ui.SetField(options, "saveDirectory", folder);
                 ((Button)Ui.Field(options, "btnZoom")).PerformClick();
                 ((Button)Ui.Field(options, "btnTiles")).PerformClick();
+                // tiles that can't be reached at first are fetched once the servers answer
+                tileServerDown();
                 ((Button)Ui.Field(options, "btnDownload")).PerformClick();
             });
             Ui.When<frmSelectZoom>(delegate(frmSelectZoom zoom)
@@ -68,6 +84,12 @@ namespace ZendeTra.Tests
                 Ui.Click(tiles.Controls[0]);
                 droppedTiles = 36 - Program.TileAccess.TilesToDownload.Count;
                 ((Button)Ui.Field(select, "btnOK")).PerformClick();
+            });
+            Ui.When<frmProgress>(delegate(frmProgress progress)
+            {
+                DateTime up = DateTime.Now.AddSeconds(1);
+                Ui.WaitFor("a while without the tile servers", delegate { return DateTime.Now > up; });
+                WebRequest.DefaultWebProxy = tileServer;
             });
             Ui.Answer("Map download and packaging complete.", 0);
 
@@ -124,6 +146,14 @@ namespace ZendeTra.Tests
                     ((Button)Ui.Field(select, "btnOK")).PerformClick();
                 });
             }
+            // a preview that can't reach the tile servers says why and offers no tiles
+            Ui.When<frmDownloadOptions>(delegate(frmDownloadOptions options)
+            {
+                tileServerDown();
+                try { ((Button)Ui.Field(options, "btnTiles")).PerformClick(); }
+                finally { WebRequest.DefaultWebProxy = tileServer; }
+                options.Close();
+            });
 
             Ui.Run(delegate
             {
@@ -133,10 +163,12 @@ namespace ZendeTra.Tests
                 ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
                 main.MapForm.SetCenterCoords("47.7", "-122.2", "14");
                 ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
+                ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
                 main.Close();
             });
 
             Assert.Equal(new int[] { 36, 36 }, previewTiles);
+            Assert.Equal(1, Ui.Messages.Count);
         }
 
         [Fact]
@@ -233,13 +265,17 @@ namespace ZendeTra.Tests
 
                 ((Button)Ui.Field(openExport(main, "Trip", folder), "btnSave")).PerformClick();
 
-                // Without a name or a folder nothing is written, and the missing one turns red.
+                // Without a name or a folder nothing is written, and the missing one turns red in
+                // the window, which stays open.
                 frmExportToPOI export = openExport(main, " ", folder);
                 ((Button)Ui.Field(export, "btnSave")).PerformClick();
                 Assert.Equal(Color.Red, ((Label)Ui.Field(export, "lblPOIName")).ForeColor);
-                export = openExport(main, "Other", null);
+                Assert.True(export.Visible);
+                ((TextBox)Ui.Field(export, "txtPOIName")).Text = "Other";
+                Ui.SetField(export, "savePath", null);
                 ((Button)Ui.Field(export, "btnSave")).PerformClick();
                 Assert.Equal(Color.Red, ((Label)Ui.Field(export, "lblFolder")).ForeColor);
+                Assert.True(export.Visible);
                 main.Close();
             });
 

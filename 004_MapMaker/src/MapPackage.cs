@@ -68,19 +68,19 @@ namespace MapMaker
             command.Parameters.Clear();
             // The template scripts run in this order before any insert. The Map, MapTile and
             // MapDetailLevel inserts below depend on the tables they create.
-            command.CommandText = File.OpenText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTable.sql")).ReadToEnd();
+            command.CommandText = File.ReadAllText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTable.sql"));
             command.ExecuteNonQuery();
 
             // run sql command to create MapDetailLevel table
-            command.CommandText = File.OpenText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapDetailLevelTable.sql")).ReadToEnd();
+            command.CommandText = File.ReadAllText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapDetailLevelTable.sql"));
             command.ExecuteNonQuery();
 
             // run sql command to create MapTile table
-            command.CommandText = File.OpenText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTileTable.sql")).ReadToEnd();
+            command.CommandText = File.ReadAllText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTileTable.sql"));
             command.ExecuteNonQuery();
 
             // run sql command to create MapTileIndex table
-            command.CommandText = File.OpenText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTileIndex.sql")).ReadToEnd();
+            command.CommandText = File.ReadAllText(Path.Combine(Path.Combine(Application.StartupPath, "template"), "CreateMapTileIndex.sql"));
             command.ExecuteNonQuery();
 
             // insert record about the map into the Map table
@@ -182,12 +182,15 @@ namespace MapMaker
                 }
             }
 
-            // insert the tile ranges of each detail level into the MapDetailLevel table
-            command.CommandText = "SELECT DISTINCT MapTileDetailLevel, MIN(MapTileX) AS MinX, MAX(MapTileX) AS MaxX, MIN(MapTileY) AS MinY, MAX(MapTileY) AS MaxY FROM MapTile GROUP BY MapTileDetailLevel ORDER BY MapTileDetailLevel;";
+            // insert the tile ranges of each detail level into the MapDetailLevel table; the ranges
+            // are read through a command of their own, as the inserts below run on the other
+            SqlCeCommand rangeCommand = new SqlCeCommand();
+            rangeCommand.Connection = conn;
+            rangeCommand.CommandText = "SELECT DISTINCT MapTileDetailLevel, MIN(MapTileX) AS MinX, MAX(MapTileX) AS MaxX, MIN(MapTileY) AS MinY, MAX(MapTileY) AS MaxY FROM MapTile GROUP BY MapTileDetailLevel ORDER BY MapTileDetailLevel;";
             // Returns one row per detail level with the bounding box of its tiles. Level 12 tiles
             // with x 650..653 and y 1400..1402 give (12, 650, 653, 1400, 1402). It must run after
             // every tile is inserted, since MapDetailLevel stores only these bounds.
-            SqlCeDataReader reader = command.ExecuteReader();
+            SqlCeDataReader reader = rangeCommand.ExecuteReader();
 
             command.CommandText = "INSERT INTO MapDetailLevel VALUES(@DetailLevel, @MinX, @MaxX, @MinY, @MaxY)";
             command.Parameters.Add("@DetailLevel", System.Data.SqlDbType.SmallInt);
@@ -206,6 +209,7 @@ namespace MapMaker
                 command.Parameters["@MaxY"].Value = reader.GetInt32(4);
                 command.ExecuteNonQuery();
             }
+            reader.Close();
 
             // Closed before the folders are deleted. The .map file sits directly in the directory,
             // so the folder loop does not remove it.

@@ -255,6 +255,10 @@ namespace MapMaker
                
             }
 
+            // A failed preview leaves no list, and no tiles are offered.
+            if (this.PreviewList == null)
+                return;
+
             //Spawn form and continue.
             selectTile = new frmSelectTiles(this.PreviewList);
             selectTile.Owner = this;
@@ -276,6 +280,8 @@ namespace MapMaker
         private void previewComplete(object sender, RunWorkerCompletedEventArgs e)
         {
             progressForm.Close();
+            if (e.Error != null)
+                MessageBox.Show(e.Error.Message);
         }
 
         private void getPreview(object sender, DoWorkEventArgs e)

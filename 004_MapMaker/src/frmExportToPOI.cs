@@ -119,8 +119,10 @@ namespace MapMaker
                 }
             }
 
-            // Reached on every path, including a validation failure or a caught exception.
-            this.Close();
+            // Reached after a save or a caught exception; a validation failure keeps the window open
+            // with its red labels.
+            if (!error)
+                this.Close();
         }
 
         private void btnSave_Click(object sender, System.EventArgs e)

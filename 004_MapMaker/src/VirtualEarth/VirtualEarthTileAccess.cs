@@ -394,7 +394,7 @@ namespace MapMaker.VirtualEarth
                             {
                                 if (testFile.Length > 0)
                                 {
-                                    numDownloaded++;
+                                    Interlocked.Increment(ref numDownloaded);
                                     // Notify the progress bar
                                     if (this.evGotFile != null)
                                     {
@@ -414,9 +414,10 @@ namespace MapMaker.VirtualEarth
                         }
                         catch (WebException webError)
                         {
-                            // Only protocol errors are retried. Any other WebException drops the
-                            // tile without counting it.
-                            if (webError.Status == WebExceptionStatus.ProtocolError)
+                            // A tile the server answers with an error, such as not found, is left
+                            // out uncounted, and the viewer shows its placeholder there. A tile the
+                            // server could not be reached for, as on a timeout, is tried again.
+                            if (webError.Status != WebExceptionStatus.ProtocolError)
                             {
                                 tileQueue.Enqueue(tileToDown);
                             }
@@ -628,8 +629,8 @@ namespace MapMaker.VirtualEarth
                         pictureBox.BorderStyle = BorderStyle.FixedSingle;
                         pictureBox.SizeMode = PictureBoxSizeMode.StretchImage;
                         pictureBox.Tag = previewTile;
-                        // Retries the same URL until it succeeds when the server returns a
-                        // protocol error. Other network errors are rethrown with only their
+                        // A tile the server answers with an error, such as not found, is shown
+                        // without an image. Other network errors are rethrown with only their
                         // message.
                         while (overViewMap == null)
                         {
@@ -643,6 +644,7 @@ namespace MapMaker.VirtualEarth
                                 {
                                     throw new System.Exception(webError.Message);
                                 }
+                                break;
                             }
                         }
                         pictureBox.BackgroundImageLayout = ImageLayout.Stretch;
