@@ -93,15 +93,23 @@ namespace ZendeTra.Tests
             });
             Ui.Answer("Map download and packaging complete.", 0);
 
-            Ui.Run(delegate
+            try
             {
-                frmMain main = new frmMain();
-                main.Show();
-                // as the page reports the view
-                main.MapForm.SetCenterCoords("47.6", "-122.3", "15");
-                ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
-                main.Close();
-            });
+                Ui.Run(delegate
+                {
+                    frmMain main = new frmMain();
+                    main.Show();
+                    // as the page reports the view
+                    main.MapForm.SetCenterCoords("47.6", "-122.3", "15");
+                    ((ToolStripButton)Ui.Field(main.MapForm, "tsbSaveMap")).PerformClick();
+                    main.Close();
+                });
+            }
+            finally
+            {
+                // the servers answer again for the next tests, whatever happened here
+                WebRequest.DefaultWebProxy = tileServer;
+            }
 
             Assert.Equal(1, droppedTiles);
             Assert.Equal(new string[] { "Seattle.map" }, Array.ConvertAll(Directory.GetFileSystemEntries(Path.Combine(folder, "Seattle")), Path.GetFileName));
