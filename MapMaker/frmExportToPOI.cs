@@ -26,7 +26,7 @@ namespace MapMaker
 
         private void btnBrowse_Click(object sender, System.EventArgs e)
         {
-            DialogResult result = dlgBrowse.ShowDialog((IWin32Window)parentForm);
+            DialogResult result = dlgBrowse.ShowDialog(parentForm);
 
             if (result == DialogResult.OK)
             {
@@ -104,7 +104,7 @@ namespace MapMaker
                         text += "," + row[3].Replace(",", ";") + ",";
                         writer.WriteLine(text);
                     }
-                    MessageBox.Show((IWin32Window)MdiParent, "Saved POI File Successfully", "Save Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
+                    MessageBox.Show(MdiParent, "Saved POI File Successfully", "Save Complete", MessageBoxButtons.OK, MessageBoxIcon.Information);
                 }
             }
             catch (Exception ex)

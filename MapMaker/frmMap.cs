@@ -200,7 +200,7 @@ namespace MapMaker
 
             // open download options dialog
             downloadForm = new frmDownloadOptions(Program.TileAccess, pixelCenterX, pixelCenterY, int.Parse(zoomLevel), type);
-            result = downloadForm.ShowDialog((IWin32Window)MdiParent);
+            result = downloadForm.ShowDialog(MdiParent);
 
             // if user doesn't cancel, continue to download
             if (result == DialogResult.OK)
@@ -214,8 +214,7 @@ namespace MapMaker
                 parentForm.ProgressForm.LowerBound = 0;
                 // The upper bound is set before DownloadTiles so the progress text can show "n of
                 // total".
-                int tileCount = Program.TileAccess.GetTileCount(pixelCenterX, pixelCenterY, int.Parse(zoomLevel), type);
-                parentForm.ProgressForm.UpperBound = tileCount;
+                parentForm.ProgressForm.UpperBound = Program.TileAccess.GetTileCount(pixelCenterX, pixelCenterY, int.Parse(zoomLevel), type);
 
                 Program.TileAccess.DownloadTiles(pixelCenterX, pixelCenterY, int.Parse(zoomLevel), type);
 

@@ -22,7 +22,7 @@ namespace ZendeTra.Map.VirtualEarth
         /// </summary>
         private static double mapSize(int levelOfDetail)
         {
-            return (double)((long)M_TILE_SIZE << levelOfDetail);
+            return (long)M_TILE_SIZE << levelOfDetail;
         }
 
         /// <summary>

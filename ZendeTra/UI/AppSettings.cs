@@ -145,8 +145,6 @@ namespace ZendeTra.UI
 
             try
             {
-                XmlWriterSettings settings = new XmlWriterSettings();
-
                 writer = XmlWriter.Create(mSettingsPath);
                 writer.WriteStartDocument();
                 writer.WriteStartElement("configuration");
