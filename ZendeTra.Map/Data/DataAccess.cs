@@ -5,6 +5,7 @@ using System.Reflection;
 using System.Collections;
 using System.Data;
 using System.Data.SqlServerCe;
+using ZendeTra.Map.VirtualEarth;
 
 namespace ZendeTra.Map.Data
 {
@@ -210,10 +211,10 @@ namespace ZendeTra.Map.Data
 
                 // Each stored tile is 256 pixels square, so tile X 10 starts at pixel 2560. When
                 // no row matches, both rectangles stay empty.
-                pixelBounds.X = tileBounds.X * 256;
-                pixelBounds.Y = tileBounds.Y * 256;
-                pixelBounds.Width = tileBounds.Width * 256;
-                pixelBounds.Height = tileBounds.Height * 256;
+                pixelBounds.X = tileBounds.X * VirtualEarthMap.TILE_PIXEL_SIZE;
+                pixelBounds.Y = tileBounds.Y * VirtualEarthMap.TILE_PIXEL_SIZE;
+                pixelBounds.Width = tileBounds.Width * VirtualEarthMap.TILE_PIXEL_SIZE;
+                pixelBounds.Height = tileBounds.Height * VirtualEarthMap.TILE_PIXEL_SIZE;
             }
             catch (Exception ex)
             {
