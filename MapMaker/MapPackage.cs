@@ -145,10 +145,10 @@ namespace MapMaker
                     y = int.Parse(Path.GetFileName(dir));   // store the y coordinate
 
                     // inserts the images one by one for a specific detail level
-                    foreach (string file1 in files)
+                    foreach (string tileFile in files)
                     {
-                        x = int.Parse(Path.GetFileNameWithoutExtension(file1));     // store the x coordinate
-                        fileName = Path.Combine(Path.Combine(Path.Combine(directoryPath, detailDir), Path.GetFileName(dir)), Path.GetFileName(file1)); // store the file to be read in
+                        x = int.Parse(Path.GetFileNameWithoutExtension(tileFile));     // store the x coordinate
+                        fileName = Path.Combine(Path.Combine(Path.Combine(directoryPath, detailDir), Path.GetFileName(dir)), Path.GetFileName(tileFile)); // store the file to be read in
                         file = new FileInfo(fileName);
                         // Convert.ToInt32 throws OverflowException for a file of 2 GB or more.
                         fileLength = Convert.ToInt32(file.Length);                  // get the length of the file

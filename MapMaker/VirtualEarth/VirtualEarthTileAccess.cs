@@ -255,7 +255,7 @@ namespace MapMaker.VirtualEarth
                 }
             }
 
-            return (int)tilesToTest;
+            return tilesToTest;
         }
 
         /// <summary>
@@ -567,10 +567,10 @@ namespace MapMaker.VirtualEarth
             int imgCount = 0;
             WebClient webClient = new WebClient();
             Tile previewTile = null;
-            int p_centerPixelX;
-            int p_centerPixelY;
-            int p_topLeftTileX;
-            int p_topLeftTileY;
+            int originPixelX;
+            int originPixelY;
+            int originTileX;
+            int originTileY;
 
             // The list is cleared first, so each call replaces the preview set instead of adding
             // to it.
@@ -604,18 +604,18 @@ namespace MapMaker.VirtualEarth
 
             // The grid origin is the tile containing (centre − 511) scaled by 2^overZoom. The
             // loops then start one tile right of it and one tile down.
-            p_centerPixelX = centerPixelX - 511;
-            p_centerPixelY = centerPixelY - 511;
+            originPixelX = centerPixelX - 511;
+            originPixelY = centerPixelY - 511;
 
             // How many tiles do we need to chart?
             int tileCount = 3 * (int)Math.Pow(2, overZoom);
 
             // Get x and y tile numbers
-            VirtualEarthTileSystem.PixelXYToTileXY(p_centerPixelX * (int)Math.Pow(2, overZoom), p_centerPixelY * (int)Math.Pow(2, overZoom), out p_topLeftTileX, out p_topLeftTileY);
+            VirtualEarthTileSystem.PixelXYToTileXY(originPixelX * (int)Math.Pow(2, overZoom), originPixelY * (int)Math.Pow(2, overZoom), out originTileX, out originTileY);
 
-            for (int j = p_topLeftTileY + 1; j <= p_topLeftTileY + tileCount; j++)
+            for (int j = originTileY + 1; j <= originTileY + tileCount; j++)
             {
-                for (int i = p_topLeftTileX + 1; i <= p_topLeftTileX + tileCount; i++)
+                for (int i = originTileX + 1; i <= originTileX + tileCount; i++)
                 {
                     previewTile = new Tile(i, j, newZoom);
                     if (getImages)

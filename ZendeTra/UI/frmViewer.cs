@@ -668,15 +668,15 @@ namespace ZendeTra.UI
 
         public MapControls(Rectangle screenRectangle)
         {
-            Bitmap ztImgUp = new Bitmap(Assembly.GetExecutingAssembly().
+            Bitmap ziImgUp = new Bitmap(Assembly.GetExecutingAssembly().
                           GetManifestResourceStream("ZendeTra.Images.ZoomIn.gif"));
-            Bitmap ztImgDown = new Bitmap(Assembly.GetExecutingAssembly().
+            Bitmap ziImgDown = new Bitmap(Assembly.GetExecutingAssembly().
                           GetManifestResourceStream("ZendeTra.Images.ZoomInDown.gif"));
             // Example: on a 240x268 client area with a 32-pixel-high image, zoom out sits at y =
             // 268 - 32 - 8 = 228.
-            mZoomIn = new MapControl(ztImgUp, ztImgDown,
+            mZoomIn = new MapControl(ziImgUp, ziImgDown,
                 new Rectangle(screenRectangle.X + 8, screenRectangle.Y + 8,
-                    ztImgUp.Width, ztImgUp.Height));
+                    ziImgUp.Width, ziImgUp.Height));
 
             Bitmap zoImgUp = new Bitmap(Assembly.GetExecutingAssembly().
                           GetManifestResourceStream("ZendeTra.Images.ZoomOut.gif"));
