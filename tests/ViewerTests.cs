@@ -613,7 +613,14 @@ namespace ZendeTra.Tests
 
                     click(Ui.Field(viewer, "mnuMain_Gps"));
                     Ui.WaitFor("the arrow to go", delegate { return Ui.Field(viewer, "mArrow") == null; });
-                    close(viewer);
+
+                    // a third visit starts it again, and Exit stops it with the viewer told once
+                    click(Ui.Field(viewer, "mnuMain_Gps"));
+                    device.Send(GGA);
+                    Ui.WaitFor("the arrow again", delegate { return (bool)Ui.Field(viewer, "mShowPositionArrow"); });
+                    Assert.Single(((Delegate)Ui.Field(ZendeTra.UI.Program.Gps, "GpsStopped")).GetInvocationList(), delegate(Delegate handler) { return handler.Target == viewer; });
+                    waitForMap();
+                    click(Ui.Field(viewer, "mnuMain_Exit"));
                 });
                 Ui.When<frmGpsData>(delegate(frmGpsData gps)
                 {
@@ -625,9 +632,16 @@ namespace ZendeTra.Tests
                     startStop(gps, "Start");
                     gps.Close();
                 });
+                Ui.When<frmGpsData>(delegate(frmGpsData gps)
+                {
+                    startStop(gps, "Stop");
+                    gps.Close();
+                });
 
                 runViewer();
             }
+            Assert.Equal(DeviceState.Stopped, ZendeTra.UI.Program.Gps.GpsState);
+            Assert.Contains("<add key=\"GpsPort\" value=\"" + GpsDevice.PORT + "\" />", File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml")));
             Assert.Empty(Ui.Messages);
         }
     }

@@ -13,8 +13,8 @@ namespace ZendeTra.UI
     public class frmGpsData : Form
     {
          /// <summary>
-         /// Set once this form creates the receiver itself; handed back to the caller through
-         /// ShowDialog(out bool).
+         /// Set when this form creates the receiver itself during a visit; handed back to the caller
+         /// through ShowDialog(out bool).
          /// </summary>
          private bool mGpsReInit = false;
 
@@ -281,7 +281,8 @@ namespace ZendeTra.UI
         public DialogResult ShowDialog(out bool gpsReInit)
         {
             // Blocks until the form closes, so the flag read next includes anything done from the
-            // menu.
+            // menu; it is cleared first, so it tells only of a receiver created on this visit.
+            this.mGpsReInit = false;
             this.ShowDialog();
             gpsReInit = this.mGpsReInit;
             // Always returns None, whatever the user did; callers should read gpsReInit instead.

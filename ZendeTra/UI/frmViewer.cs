@@ -245,8 +245,8 @@ namespace ZendeTra.UI
 
         /// <summary>
         /// GPS events may arrive on the GPS thread; Invoke marshals them onto the UI thread.
-        /// ObjectDisposedException is ignored because the form can be closing while an event is in
-        /// flight.
+        /// InvalidOperationException (ObjectDisposedException is one of its kind) is ignored because
+        /// the form can be closing, its handle gone, while an event is in flight.
         /// </summary>
         public void Gps_GpsStopped()
         {
@@ -258,7 +258,7 @@ namespace ZendeTra.UI
                         new GenericEventHandler(Gps_GpsStopped);
                     this.Invoke(d);
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
                     // The form is being disposed
                 }
@@ -283,7 +283,7 @@ namespace ZendeTra.UI
                         new PositionChangedHandler(Gps_PositionChanged);
                     this.Invoke(d, new Object[] { position });
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
                     // The form is being disposed
                 }
@@ -336,7 +336,7 @@ namespace ZendeTra.UI
                         new VelocityChangedHandler(Gps_VelocityChanged);
                     this.Invoke(d, new Object[] { velocity });
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
                     // The form is being disposed
                 }
@@ -380,7 +380,7 @@ namespace ZendeTra.UI
                         new GenericEventHandler(Map_MapViewUpdated);
                     this.Invoke(d);
                 }
-                catch (ObjectDisposedException)
+                catch (InvalidOperationException)
                 {
                     // The form is being disposed
                 }
