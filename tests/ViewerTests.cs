@@ -340,6 +340,8 @@ namespace ZendeTra.Tests
             Ui.Run(delegate { Ui.WaitFor("the tiles", delegate { return !map.UpdatePending; }); });
             Assert.False(map.ZoomIn());
             Assert.True(map.ZoomOut());
+            // the file is closed only after that fetch has read it
+            Ui.Run(delegate { Ui.WaitFor("the tiles", delegate { return !map.UpdatePending; }); });
             map.Close();
         }
 
