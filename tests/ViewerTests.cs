@@ -112,6 +112,14 @@ namespace ZendeTra.Tests
             return Color.FromArgb(screen.GetPixel(screen.Width / 2, screen.Height / 2 + down).ToArgb());
         }
 
+        /// <summary>
+        /// The settings file the viewer saved beside its exe.
+        /// </summary>
+        private static string savedSettings()
+        {
+            return File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml"));
+        }
+
         private static void click(object menuItem)
         {
             ((MenuItem)menuItem).PerformClick();
@@ -497,7 +505,7 @@ namespace ZendeTra.Tests
             Assert.Equal(new string[] { "-", "-", "-", "-" }, new string[] { stopped[1], stopped[2], stopped[6], stopped[7] });
             Assert.True(stoppedByNewRate);
             Assert.Equal(DeviceState.Stopped, ZendeTra.UI.Program.Gps.GpsState);
-            Assert.Contains("<add key=\"GpsBaudRate\" value=\"9600\" />", File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml")));
+            Assert.Contains("<add key=\"GpsBaudRate\" value=\"9600\" />", savedSettings());
             Assert.Empty(Ui.Messages);
         }
 
@@ -574,7 +582,7 @@ namespace ZendeTra.Tests
 
             Assert.True(portListed);
             Assert.Equal(new object[] { GpsDevice.PORT, "4800", "English" }, shown);
-            string saved = File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml"));
+            string saved = savedSettings();
             Assert.Contains("<add key=\"GpsPort\" value=\"" + GpsDevice.PORT + "\" />", saved);
             Assert.Contains("<add key=\"UnitSystem\" value=\"english\" />", saved);
             Assert.Empty(Ui.Messages);
@@ -643,7 +651,7 @@ namespace ZendeTra.Tests
                 runViewer();
             }
             Assert.Equal(DeviceState.Stopped, ZendeTra.UI.Program.Gps.GpsState);
-            Assert.Contains("<add key=\"GpsPort\" value=\"" + GpsDevice.PORT + "\" />", File.ReadAllText(Path.Combine(Path.GetDirectoryName(typeof(frmViewer).Assembly.Location), "AppSettings.xml")));
+            Assert.Contains("<add key=\"GpsPort\" value=\"" + GpsDevice.PORT + "\" />", savedSettings());
             Assert.Empty(Ui.Messages);
         }
     }
